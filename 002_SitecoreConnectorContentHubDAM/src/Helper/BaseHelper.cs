@@ -1,0 +1,102 @@
+/*
+ * Reads the external library's settings from the DAM.ContentHub connection string, a
+ * semicolon-separated list of key=value pairs. ToConnectionDictionary parses that string. BaseUrl
+ * derives the scheme and host from its URI entry and caches them. GetOAuthCredentials turns the
+ * ClientId, ClientSecret, UserName and Password entries into a password-grant credential. Any
+ * missing entry fails through an assertion.
+ */
+using Sitecore.Configuration;
+using Sitecore.Diagnostics;
+using Stylelabs.M.Sdk.WebClient.Authentication;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Sitecore.Connector.ContentHub.DAM.Helper
+{
+    public static class BaseHelper
+    {
+        /// <summary>
+        /// Static and filled on the first BaseUrl read, so later changes to the connection string
+        /// are not seen by this process.
+        /// </summary>
+        private static Lazy<string> _baseUrl { get; set; }
+
+        internal static string BaseUrl
+        {
+            get
+            {
+                if (_baseUrl == null)
+                {
+                    var connectionDictionary = Settings.GetConnectionString("DAM.ContentHub")?.ToConnectionDictionary();
+
+                    Assert.IsNotNull(connectionDictionary,
+                        "Dictionary from content hub connection string cannot be null. (see the DAM.ContentHub connection string).");
+
+                    Assert.IsTrue(connectionDictionary.TryGetValue("URI", out var connection),
+                        "Cannot get URI from the DAM.ContentHub connection string.");
+                    Assert.IsNotNull(connection,
+                        "Connection uri cannot be null. (see the DAM.ContentHub connection string).");
+
+                    // Only scheme and host are kept, so any port, path or query in the URI is
+                    // dropped from the base address.
+                    var uri = new Uri(connection);
+                    var host = uri.Host;
+                    var scheme = uri.Scheme;
+
+                    var baseUrl = $"{scheme}://{host}";
+
+                    // The Lazy only wraps the string already computed above; the parsing work
+                    // itself is done eagerly on first access.
+                    _baseUrl = new Lazy<string>(() => baseUrl);
+                }
+
+                return _baseUrl.Value;
+            }
+        }
+
+        public static Dictionary<string, string> ToConnectionDictionary(this string connectionString)
+        {
+            // Keys are not trimmed and are compared case-sensitively. A trailing semicolon yields
+            // an empty piece that is skipped. A pair whose value itself contains '=' splits into
+            // three parts and is also skipped. A repeated key makes ToDictionary throw.
+            var pairs = connectionString.Split(';');
+
+            return pairs
+                .Select(pair => pair.Split('='))
+                .Where(kv => kv.Length == 2)
+                .ToDictionary(kv => kv[0], kv => kv[1]);
+        }
+
+        public static string GetLogMessageText(string logMessageTitle, string text) =>
+            $"{logMessageTitle}: {text}";
+
+        public static OAuthPasswordGrant GetOAuthCredentials(Dictionary<string, string> connectionStringDictionary)
+        {
+            // Each required key must be present. A missing key fails its assertion with a message
+            // that names that key.
+            Assert.IsNotNull(connectionStringDictionary,
+                "Dictionary from content hub connection string cannot be null. (see the DAM.ContentHub connection string).");
+
+            Assert.IsTrue(connectionStringDictionary.TryGetValue("ClientId", out var clientId),
+                "Cannot get ClientId from the DAM.ContentHub connection string.");
+
+            Assert.IsTrue(connectionStringDictionary.TryGetValue("ClientSecret", out var clientSecret),
+                "Cannot get ClientSecret from the DAM.ContentHub connection string.");
+
+            Assert.IsTrue(connectionStringDictionary.TryGetValue("UserName", out var userName),
+                "Cannot get UserName from the DAM.ContentHub connection string.");
+
+            Assert.IsTrue(connectionStringDictionary.TryGetValue("Password", out var password),
+                "Cannot get Password from the DAM.ContentHub connection string.");
+
+            return new OAuthPasswordGrant
+            {
+                ClientId = clientId,
+                ClientSecret = clientSecret,
+                UserName = userName,
+                Password = password
+            };
+        }
+    }
+}

@@ -1,0 +1,337 @@
+/*
+ * Extends the content editor's image field so that an image picked from the external asset library
+ * can be stored and shown in place of a media-library item. The field's XML value is the shared
+ * state. When it has stylelabs-content-type but no mediaid, DoRender draws a custom preview and
+ * details pane, and LoadPostData does not read posted input. ShowProperties opens the image
+ * properties dialog for any value with a content type. BrowseMImage is a two-phase client
+ * pipeline: the first pass opens the picker dialog, and the postback clears the old value, writes
+ * the returned attributes and calls MUpdate to refresh the browser. Every other case falls back to
+ * the base image field.
+ */
+using System;
+using System.Linq;
+using System.Web;
+using System.Web.UI;
+using Sitecore;
+using Sitecore.Configuration;
+using Sitecore.Connector.ContentHub.DAM.Mapping;
+using Sitecore.Data;
+using Sitecore.Data.Fields;
+using Sitecore.Data.Items;
+using Sitecore.Data.Managers;
+using Sitecore.Diagnostics;
+using Sitecore.Globalization;
+using Sitecore.IO;
+using Sitecore.Pipelines;
+using Sitecore.Pipelines.GetLookupSourceItems;
+using Sitecore.Security.Accounts;
+using Sitecore.Shell.Applications.ContentEditor;
+using Sitecore.Text;
+using Sitecore.Web;
+using Sitecore.Web.UI.HtmlControls;
+using Sitecore.Web.UI.Pages;
+using Sitecore.Web.UI.Sheer;
+using Sitecore.Web.UI.WebControls;
+using Sitecore.Web.UI.XamlSharp;
+
+namespace Sitecore.Connector.ContentHub.DAM.Link
+{
+    public class MImageControl : Sitecore.Shell.Applications.ContentEditor.Image
+    {
+        /// <summary>
+        /// ResolveQuerySource parses this as an item ID. If it is missing or does not parse, query
+        /// sources stay unresolved.
+        /// </summary>
+        public string ItemID { get; set; }
+
+        public override string Source
+        {
+            get { return base.Source; }
+            set
+            {
+                // A source that begins with query: (in any case) is replaced by the path of the
+                // first item the query finds. Any other value, including null, passes through
+                // unchanged.
+                if (value != null && value.StartsWith("query:", StringComparison.OrdinalIgnoreCase))
+                {
+                    base.Source = this.ResolveQuerySource(value);
+                }
+                else
+                {
+                    base.Source = value;
+                }
+            }
+        }
+
+        public override void HandleMessage(Message message)
+        {
+            // For an external image, Value can be empty while the XML still holds a content id and
+            // src. Value is refilled from src before the base handler processes the clear.
+            if (message.Name == "contentimage:clear" && string.IsNullOrEmpty(this.Value) && (!string.IsNullOrEmpty(base.XmlValue.GetAttribute("stylelabs-content-id")) && !string.IsNullOrEmpty(base.XmlValue.GetAttribute("src"))))
+            {
+                this.Value = base.XmlValue.GetAttribute("src");
+            }
+
+            base.HandleMessage(message);
+
+            // Runs after the base handler, and only when both a content id and src are present, so
+            // that the custom preview and details pane are redrawn.
+            if (message.Name == "contentimage:refresh" && (!string.IsNullOrEmpty(base.XmlValue.GetAttribute("stylelabs-content-id")) && !string.IsNullOrEmpty(base.XmlValue.GetAttribute("src"))))
+            {
+                this.MUpdate();
+            }
+            // The open message is handled only when it is addressed to this control's ID. It
+            // starts BrowseMImage as a client pipeline.
+            if (message["id"] == this.ID && message.Name == "m_contentimage:open")
+            {
+                Context.ClientPage.Start(this, "BrowseMImage");
+            }
+        }
+
+        protected virtual string ResolveQuerySource(string value)
+        {
+            ID id;
+            // Without a valid ItemID the lookup pipeline is never run, and the raw query text is
+            // returned as the source.
+            if (Sitecore.Data.ID.TryParse(this.ItemID, out id))
+            {
+                var args = new GetLookupSourceItemsArgs
+                {
+                    Source = value,
+                    Item = Context.ContentDatabase.GetItem(id)
+                };
+
+                CorePipeline.Run("getLookupSourceItems", args);
+
+                // Only the first resolved item's path is used. An empty result falls through and
+                // returns the original query text.
+                if (args.Result.Count > 0)
+                {
+                    return args.Result.ToArray().FirstOrDefault()?.Paths.Path;
+                }
+            }
+
+            return value;
+        }
+
+        protected void BrowseMImage(ClientPipelineArgs args)
+        {
+            if (args.IsPostBack)
+            {
+                // A cancelled dialog, or one that returns the text undefined, leaves the field
+                // untouched.
+                if (!string.IsNullOrWhiteSpace(args.Result) && args.Result != "undefined")
+                {
+                    // The old value is cleared first, so attributes of a previous image such as
+                    // mediaid or size cannot carry over into the new one.
+                    ClearImage();
+                    // FieldAttribute.SetAttribute receives the fresh XmlValue's setter together
+                    // with the dialog result, to fill in the new image's attributes.
+                    FieldAttribute.SetAttribute(XmlValue.SetAttribute, args.Result);
+
+                    MUpdate();
+
+                    base.SetModified();
+
+                    // Value is kept in step with the stored src once the preview has been
+                    // refreshed.
+                    this.Value = base.XmlValue.GetAttribute("src");
+                    return;
+                }
+            }
+            else
+            {
+                // First pass: opens the picker page as a modal dialog and suspends the pipeline
+                // until the dialog returns.
+                SheerResponse.ShowModalDialog("/sitecore/shell/client/Applications/MApp", "1100px", "669px", string.Empty, true);
+                args.WaitForPostBack();
+            }
+        }
+
+        protected void ShowProperties(ClientPipelineArgs args)
+        {
+            // Only images marked with stylelabs-content-type take this path. All others use the
+            // base properties dialog.
+            string styleLabsContentTypeValue = base.XmlValue.GetAttribute("stylelabs-content-type");
+            if (!string.IsNullOrWhiteSpace(styleLabsContentTypeValue))
+            {
+                if (!args.IsPostBack)
+                {
+                    var url = FileUtil.MakePath("/sitecore/shell",
+                        ControlManager.GetControlUrl(new ControlName("Sitecore.Shell.Applications.Media.ImageProperties")));
+
+                    var urlString = new UrlString(url);
+                    // The same fixed ID goes into the URL and into the mediaid attribute of a copy
+                    // of the current XML. The field's own XmlValue is not changed here.
+                    urlString.Add("id", "{11111111-1111-1111-1111-111111111111}");
+
+                    var urlHandle = new UrlHandle();
+
+                    var xmlValue = new XmlValue(XmlValue.ToString(), "image");
+                    xmlValue.SetAttribute("mediaid", "{11111111-1111-1111-1111-111111111111}");
+
+                    // The XML reaches the dialog through a UrlHandle attached to the URL rather
+                    // than through the query string itself.
+                    urlHandle["xmlvalue"] = xmlValue.ToString();
+                    urlHandle.Add(urlString);
+                    SheerResponse.ShowModalDialog(urlString.ToString(), true);
+
+                    args.WaitForPostBack();
+                }
+                else
+                {
+                    if (args.HasResult)
+                    {
+                        // Only alt, height, width, vspace and hspace are copied back, so the fixed
+                        // mediaid placed in the dialog's copy never reaches the stored value.
+                        var tempResult = new XmlValue(args.Result, "image");
+                        var alt = tempResult.GetAttribute("alt");
+                        var height = tempResult.GetAttribute("height");
+                        var width = tempResult.GetAttribute("width");
+                        var vSpace = tempResult.GetAttribute("vspace");
+                        var hSpace = tempResult.GetAttribute("hspace");
+
+                        base.XmlValue.SetAttribute("alt", alt);
+                        base.XmlValue.SetAttribute("height", height);
+                        base.XmlValue.SetAttribute("width", width);
+                        base.XmlValue.SetAttribute("vspace", vSpace);
+                        base.XmlValue.SetAttribute("hspace", hSpace);
+
+                        // Marks the field modified, then redraws the preview and details in the
+                        // browser from the updated attributes.
+                        base.SetModified();
+                        MUpdate();
+                    }
+                }
+            }
+            else
+            {
+                base.ShowProperties(args);
+            }
+        }
+
+        /// <summary>
+        /// Builds the details pane HTML. Dimensions show only when both width and height are
+        /// non-blank: width 640 and height 480 give "Dimensions: 640 x 480", and either one missing
+        /// gives "Dimensions: Unknown". A blank alt gives a warning line instead of the text.
+        /// Values are HTML-encoded because the result is inserted as markup.
+        /// </summary>
+        protected string GetDetails()
+        {
+            var stringBuilder = new System.Text.StringBuilder();
+            var width = base.XmlValue.GetAttribute("width");
+            var height = base.XmlValue.GetAttribute("height");
+            if (!string.IsNullOrWhiteSpace(width) && !string.IsNullOrWhiteSpace(height))
+            {
+                stringBuilder.Append($"Dimensions: {HttpUtility.HtmlEncode(width) + " x " + HttpUtility.HtmlEncode(height) + " </br>"}");
+            }
+            else
+            {
+                stringBuilder.Append($"Dimensions: {"Unknown </br>"}");
+            }
+            string alt = base.XmlValue.GetAttribute("alt");
+            if (!string.IsNullOrWhiteSpace(alt))
+            {
+                stringBuilder.Append($"Alternate Text: \"{HttpUtility.HtmlEncode(alt ?? "")}\" </br>");
+            }
+            else
+            {
+                stringBuilder.Append("Warning: Alternate Text is missing. </br>");
+            }
+            return stringBuilder.ToString();
+        }
+
+        /// <summary>
+        /// Updates the browser without a full rerender. The element with id ID_image gets the
+        /// thumbnail URL, encoded for a JavaScript string literal, the details pane gets GetDetails
+        /// output, and the editor's validators are started again.
+        /// </summary>
+        protected void MUpdate()
+        {
+            var thumbnailSrc = base.XmlValue.GetAttribute("thumbnailsrc");
+
+            SheerResponse.Eval("$('" + ID + "_image').src = \"" + HttpUtility.JavaScriptStringEncode(thumbnailSrc) + "\"");
+            SheerResponse.SetInnerHtml(ID + "_details", GetDetails());
+            SheerResponse.Eval("scContent.startValidators()");
+        }
+
+        protected override void DoRender(HtmlTextWriter output)
+        {
+            // Custom rendering applies only when a content type is set and there is no mediaid.
+            // Anything else renders as a normal media image.
+            if (!string.IsNullOrWhiteSpace(base.XmlValue.GetAttribute("stylelabs-content-type")) && string.IsNullOrWhiteSpace(base.XmlValue.GetAttribute("mediaid")))
+            {
+                var db = Database.GetDatabase("core");
+                var contextUser = User.Current;
+                var language = LanguageManager.GetLanguage(string.IsNullOrWhiteSpace(contextUser.Profile.ClientLanguage) ? "en" : contextUser.Profile.ClientLanguage);
+                // The preview's alt text is the Phrase field of a fixed core-database item, read
+                // in the user's client language, or in en when none is set.
+                string alternateText = db.GetItem("{942F58B5-1AE5-41EC-91CA-37A6514906EC}", language)["Phrase"];
+
+                // Value is set to src before the input and its control attributes are written.
+                this.Value = base.XmlValue.GetAttribute("src");
+                base.SetWidthAndHeightStyle();
+
+                output.Write("<input" + base.ControlAttributes + ">");
+                this.RenderChildren(output);
+                string str1 = " src=\"" + HttpUtility.HtmlAttributeEncode(base.XmlValue.GetAttribute("thumbnailsrc")) + "\"";
+                string str2 = base.XmlValue.GetAttribute("alt") == null ? string.Empty : " alt=\"" + HttpUtility.HtmlAttributeEncode(base.XmlValue.GetAttribute("alt")) + "\"";
+                // The ID_image and ID_details ids are the same elements that MUpdate later
+                // targets.
+                string str3 = " id=\"" + this.ID + "_image\"";
+                output.Write("<div id=\"" + this.ID + "_pane\" class=\"scContentControlImagePane\">");
+                // Clicking the preview raises this control's Browse client event.
+                string clientEvent = Context.ClientPage.GetClientEvent(this.ID + ".Browse");
+                output.Write("<div class=\"scContentControlImageImage\" onclick=\"" + clientEvent + "\">");
+                output.Write("<iframe" + str3 + str1 + str2 + " frameborder=\"0\" marginwidth=\"0\" marginheight=\"0\" width=\"100%\" height=\"128\" allowtransparency=\"allowtransparency\"></iframe>");
+                // The iframe's document is written from script so the thumbnail shows inside it.
+                // Values are HTML-attribute-encoded and then JavaScript-encoded, because they sit
+                // in an attribute inside a single-quoted script string.
+                output.Write($"<script> $('{this.ID}_image').contentWindow.document.open(); $('{this.ID}_image').contentWindow.document.write('<img src=\"{ HttpUtility.JavaScriptStringEncode(HttpUtility.HtmlAttributeEncode(base.XmlValue.GetAttribute("thumbnailsrc")))}\" alt=\"{HttpUtility.JavaScriptStringEncode(HttpUtility.HtmlAttributeEncode(alternateText))}\" />');  $('{this.ID}_image').contentWindow.document.close();</script>");
+                output.Write("</div>");
+                output.Write("<div id=\"" + this.ID + "_details\" class=\"scContentControlImageDetails\">");
+
+                string details = GetDetails();
+                output.Write(details);
+                output.Write("</div>");
+                output.Write("</div>");
+            }
+            else
+            {
+                base.DoRender(output);
+            }
+        }
+
+        protected override bool LoadPostData(string value)
+        {
+            // For an external image without mediaid the posted value is not read and true is
+            // returned, so the stored XML is kept as it is.
+            if (!string.IsNullOrWhiteSpace(base.XmlValue.GetAttribute("stylelabs-content-type")) && string.IsNullOrWhiteSpace(base.XmlValue.GetAttribute("mediaid")))
+                return true;
+            else
+                return base.LoadPostData(value);
+        }
+
+        private void ClearImage()
+        {
+            // A disabled control is left unchanged.
+            if (this.Disabled)
+            {
+                return;
+            }
+            // Only a non-empty value marks the field modified. Clearing an already empty field is
+            // not treated as a change.
+            if (this.Value.Length > 0)
+            {
+                base.SetModified();
+            }
+
+            // Replaces the XML with an empty image element, dropping every attribute, and then
+            // updates the control.
+            base.XmlValue = new XmlValue(string.Empty, "image");
+            this.Value = string.Empty;
+
+            base.Update();
+        }
+    }
+}
