@@ -38,7 +38,7 @@ namespace Sitecore.Connector.CMP
             return new OAuthPasswordGrant() {ClientId = clientId, ClientSecret = clientSecret, UserName = userName, Password = password};
         }
 
-        public static Dictionary<string, string> ToConnectionDictionary(this string connectionString)
+        public static Dictionary<string, string> ToConnectionDictionary(string connectionString)
         {
             var pairs = connectionString.Split(';');
             var paridsSplited = pairs.Select(pair => pair.Split('=')).Where(kv => kv.Length == 2).ToArray();

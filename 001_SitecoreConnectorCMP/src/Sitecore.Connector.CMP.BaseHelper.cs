@@ -32,7 +32,7 @@ namespace Sitecore.Connector.CMP
         /// All four keys must be present with exactly these names, matched case-sensitively. The
         /// first missing key fails its assertion, and no credentials are built.
         /// </summary>
-        public static OAuthPasswordGrant GetOAuthCredentials(Dictionary<string, string> connectionStringDictionary)
+        public static OAuthPasswordGrant GetOAuthCredentials(this Dictionary<string, string> connectionStringDictionary)
         {
             Assert.IsNotNull(connectionStringDictionary, "Dictionary from content hub connection string cannot be null. (see the CMP.ContentHub connection string).");
             Assert.IsTrue(connectionStringDictionary.TryGetValue("ClientId", out string clientId), "Cannot get ClientId from the CMP.ContentHub connection string.");

@@ -99,7 +99,7 @@ namespace Sitecore.Connector.ContentHub.DAM.Controllers
                     model.Errors.Add(model.Messages[Constants.InstanceRequiredTextMessage]);
                 }
 
-                if (string.IsNullOrEmpty(Request.Form.Get(Constants.RequestFormSearchUrl)))
+                if (string.IsNullOrEmpty(Request.Form.Get(Constants.RequestFormSearchPage)))
                 {
                     model.Errors.Add(model.Messages[Constants.SearchPageRequiredTextMessage]);
                 }

@@ -28,7 +28,7 @@ namespace Sitecore.Connector.ContentHub.DAM.Helper
             {
                 if (_baseUrl == null)
                 {
-                    var connectionDictionary = Settings.GetConnectionString("DAM.ContentHub")?.ToConnectionDictionary();
+                    var connectionDictionary = Sitecore.Configuration.Settings.GetConnectionString("DAM.ContentHub")?.ToConnectionDictionary();
 
                     Assert.IsNotNull(connectionDictionary,
                         "Dictionary from content hub connection string cannot be null. (see the DAM.ContentHub connection string).");
@@ -71,7 +71,7 @@ namespace Sitecore.Connector.ContentHub.DAM.Helper
         public static string GetLogMessageText(string logMessageTitle, string text) =>
             $"{logMessageTitle}: {text}";
 
-        public static OAuthPasswordGrant GetOAuthCredentials(Dictionary<string, string> connectionStringDictionary)
+        public static OAuthPasswordGrant GetOAuthCredentials(this Dictionary<string, string> connectionStringDictionary)
         {
             // Each required key must be present. A missing key fails its assertion with a message
             // that names that key.
