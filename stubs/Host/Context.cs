@@ -1,5 +1,6 @@
 // Host stand-in: the host's per-thread context (database, language, site).
 using System;
+using System.Globalization;
 using System.Web;
 using Sitecore.Data;
 using Sitecore.Globalization;
@@ -48,6 +49,18 @@ namespace Sitecore
                 return new SiteContext(string.IsNullOrEmpty(name) ? "website" : name);
             }
         }
+    }
+}
+
+namespace Sitecore
+{
+    public static class DateUtil
+    {
+        /// <summary>
+        /// The date as yyyyMMdd, with THHmmss when the time is included, and a Z when it is marked UTC.
+        /// </summary>
+        public static string ToIsoDate(DateTime date, bool includeTime, bool isUtc) =>
+            date.ToString(includeTime ? "yyyyMMdd'T'HHmmss" : "yyyyMMdd", CultureInfo.InvariantCulture) + (isUtc ? "Z" : string.Empty);
     }
 }
 

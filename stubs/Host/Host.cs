@@ -62,7 +62,8 @@ namespace Sitecore
 
             // Templates and languages of every file first, so an item may use a template of any file.
             var itemFiles = LoadResource("Host.items.xml").SelectNodes("/databases/items").OfType<XmlElement>()
-                .Concat(Files(Path.Combine(AppRoot, "App_Data", "items"), "*.xml").Select(file => LoadFile(file).DocumentElement)).ToList();
+                .Concat(Files(Path.Combine(AppRoot, "App_Data", "items"), "*.xml").Select(file => LoadFile(file).DocumentElement)
+                    .SelectMany(root => root.Name == "databases" ? root.SelectNodes("items").OfType<XmlElement>() : new[] { root })).ToList();
             itemFiles.ForEach(element => LoadItems(element, false));
             itemFiles.ForEach(element => LoadItems(element, true));
 
