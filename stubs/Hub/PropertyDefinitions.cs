@@ -1,7 +1,6 @@
 // Part of the hub stand-in: one property definition per hub data type, each turning the stored
-// JSON into the typed value and back. Dates are stored as round-trip ("o") text.
+// JSON into the typed value and back.
 using System;
-using System.Globalization;
 using Newtonsoft.Json.Linq;
 
 namespace Stylelabs.M.Sdk.Contracts.Base
@@ -19,8 +18,6 @@ namespace Stylelabs.M.Sdk.Contracts.Base
         public bool IsMultiLanguage { get; }
 
         public abstract Type DataType { get; }
-
-        protected static CultureInfo Invariant => CultureInfo.InvariantCulture;
 
         /// <summary>The type names are those of the store file, matched case-insensitively.</summary>
         internal static PropertyDefinition Create(string name, string type, bool isMultiLanguage)
@@ -43,123 +40,81 @@ namespace Stylelabs.M.Sdk.Contracts.Base
         internal object ToValue(JToken token) => token == null || token.Type == JTokenType.Null ? null : Read(token);
 
         /// <summary>The token to store for a value.</summary>
-        internal JToken ToToken(object value) => value == null ? JValue.CreateNull() : Write(value);
+        internal JToken ToToken(object value) => value == null ? JValue.CreateNull() : JToken.FromObject(value);
 
         protected abstract object Read(JToken token);
-
-        protected abstract JToken Write(object value);
     }
 
-    public sealed class StringPropertyDefinition : PropertyDefinition
+    /// <summary>
+    /// A definition whose values are read from the stored JSON as T.
+    /// </summary>
+    public abstract class PropertyDefinition<T> : PropertyDefinition
+    {
+        internal PropertyDefinition(string name, bool isMultiLanguage) : base(name, isMultiLanguage)
+        {
+        }
+
+        public override Type DataType => typeof(T);
+
+        protected override object Read(JToken token) => token.ToObject<T>();
+    }
+
+    public sealed class StringPropertyDefinition : PropertyDefinition<string>
     {
         internal StringPropertyDefinition(string name, bool isMultiLanguage) : base(name, isMultiLanguage)
         {
         }
-
-        public override Type DataType => typeof(string);
-
-        protected override object Read(JToken token) => (string)token;
-
-        protected override JToken Write(object value) => new JValue(Convert.ToString(value, Invariant));
     }
 
-    public sealed class BooleanPropertyDefinition : PropertyDefinition
+    public sealed class BooleanPropertyDefinition : PropertyDefinition<bool>
     {
         internal BooleanPropertyDefinition(string name, bool isMultiLanguage) : base(name, isMultiLanguage)
         {
         }
-
-        public override Type DataType => typeof(bool);
-
-        protected override object Read(JToken token) => token.ToObject<bool?>();
-
-        protected override JToken Write(object value) => new JValue(Convert.ToBoolean(value, Invariant));
     }
 
-    public sealed class IntegerPropertyDefinition : PropertyDefinition
+    public sealed class IntegerPropertyDefinition : PropertyDefinition<int>
     {
         internal IntegerPropertyDefinition(string name, bool isMultiLanguage) : base(name, isMultiLanguage)
         {
         }
-
-        public override Type DataType => typeof(int);
-
-        protected override object Read(JToken token) => token.ToObject<int?>();
-
-        protected override JToken Write(object value) => new JValue(Convert.ToInt32(value, Invariant));
     }
 
-    public sealed class LongPropertyDefinition : PropertyDefinition
+    public sealed class LongPropertyDefinition : PropertyDefinition<long>
     {
         internal LongPropertyDefinition(string name, bool isMultiLanguage) : base(name, isMultiLanguage)
         {
         }
-
-        public override Type DataType => typeof(long);
-
-        protected override object Read(JToken token) => token.ToObject<long?>();
-
-        protected override JToken Write(object value) => new JValue(Convert.ToInt64(value, Invariant));
     }
 
-    public sealed class DecimalPropertyDefinition : PropertyDefinition
+    public sealed class DecimalPropertyDefinition : PropertyDefinition<decimal>
     {
         internal DecimalPropertyDefinition(string name, bool isMultiLanguage) : base(name, isMultiLanguage)
         {
         }
-
-        public override Type DataType => typeof(decimal);
-
-        protected override object Read(JToken token) => token.ToObject<decimal?>();
-
-        protected override JToken Write(object value) => new JValue(Convert.ToDecimal(value, Invariant));
     }
 
-    /// <summary>Text without an offset keeps its kind: "2020-01-02T10:00:00" is unspecified.</summary>
-    public sealed class DateTimePropertyDefinition : PropertyDefinition
+    public sealed class DateTimePropertyDefinition : PropertyDefinition<DateTime>
     {
         internal DateTimePropertyDefinition(string name, bool isMultiLanguage) : base(name, isMultiLanguage)
         {
         }
-
-        public override Type DataType => typeof(DateTime);
-
-        protected override object Read(JToken token) => (DateTime?)Parse((string)token);
-
-        protected override JToken Write(object value) =>
-            new JValue((value is DateTime date ? date : Parse(Convert.ToString(value, Invariant))).ToString("o", Invariant));
-
-        private static DateTime Parse(string text) => DateTime.Parse(text, Invariant, DateTimeStyles.RoundtripKind);
     }
 
-    /// <summary>Text without an offset is taken as UTC.</summary>
-    public sealed class DateTimeOffsetPropertyDefinition : PropertyDefinition
+    public sealed class DateTimeOffsetPropertyDefinition : PropertyDefinition<DateTimeOffset>
     {
         internal DateTimeOffsetPropertyDefinition(string name, bool isMultiLanguage) : base(name, isMultiLanguage)
         {
         }
-
-        public override Type DataType => typeof(DateTimeOffset);
-
-        protected override object Read(JToken token) => (DateTimeOffset?)Parse((string)token);
-
-        protected override JToken Write(object value) =>
-            new JValue((value is DateTimeOffset date ? date : Parse(Convert.ToString(value, Invariant))).ToString("o", Invariant));
-
-        private static DateTimeOffset Parse(string text) => DateTimeOffset.Parse(text, Invariant, DateTimeStyles.AssumeUniversal);
     }
 
-    /// <summary>Values are JTokens; a token handed in or out is a copy.</summary>
-    public sealed class JsonPropertyDefinition : PropertyDefinition
+    public sealed class JsonPropertyDefinition : PropertyDefinition<JToken>
     {
         internal JsonPropertyDefinition(string name, bool isMultiLanguage) : base(name, isMultiLanguage)
         {
         }
 
-        public override Type DataType => typeof(JToken);
-
+        /// <summary>A token handed out is a copy.</summary>
         protected override object Read(JToken token) => token.DeepClone();
-
-        protected override JToken Write(object value) => value is JToken token ? token.DeepClone() : JToken.FromObject(value);
     }
 }

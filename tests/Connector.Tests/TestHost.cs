@@ -39,6 +39,13 @@ namespace Connector.Tests
             Host.Start(Root);
         }
 
+        /// <summary>
+        /// Makes sure the host has started; each test class calls it first.
+        /// </summary>
+        internal static void Ready()
+        {
+        }
+
         internal static Database Master => Database.GetDatabase("master");
 
         internal static T Get<T>() => ServiceLocator.ServiceProvider.GetService<T>();

@@ -24,6 +24,11 @@ namespace Connector.Tests.Part1
     /// </summary>
     public class EditorAndMaintenanceTests
     {
+        public EditorAndMaintenanceTests()
+        {
+            TestHost.Ready();
+        }
+
         [Fact]
         public void ImportedItemsGetTheEditorWarning()
         {

@@ -9,6 +9,7 @@ using Sitecore.Data;
 using Sitecore.Data.Fields;
 using Sitecore.Data.IDTables;
 using Sitecore.Globalization;
+using Sitecore.Nexus.Consumption;
 using Sitecore.Pipelines;
 using Xunit;
 
@@ -19,6 +20,11 @@ namespace Connector.Tests.Part1
     /// </summary>
     public class ImportEntityTests
     {
+        public ImportEntityTests()
+        {
+            TestHost.Ready();
+        }
+
         [Fact]
         public void InitializeListensOnTheConfiguredSubscriptionOnlyWithTheConfigItem()
         {
@@ -34,8 +40,12 @@ namespace Connector.Tests.Part1
         [Fact]
         public void AMessageImportsTheEntityIntoAnItemOfItsMappingsBucket()
         {
+            long Imports() => TelemetryClient.Counters.Where(c => c.Key.StartsWith("Connectors.CH.CMP.Content.")).Sum(c => c.Value);
+            var before = Imports();
+
             var reply = TestHost.Import(1001);
 
+            Assert.Equal(before + 1, Imports());
             Assert.Equal(1001, (long)reply["target_id"]);
             Assert.Equal("blog.welcome", (string)reply["target_identifier"]);
             Assert.Null(reply["exception_message"]);

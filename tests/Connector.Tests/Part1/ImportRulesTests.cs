@@ -25,6 +25,11 @@ namespace Connector.Tests.Part1
     /// </summary>
     public class ImportRulesTests
     {
+        public ImportRulesTests()
+        {
+            TestHost.Ready();
+        }
+
         private static IEntity Entity(long id) => TestHost.Get<CmpHelper>().GetEntity(id);
 
         private static readonly Message NoMessage = new Message(new byte[0]);

@@ -22,6 +22,11 @@ namespace Connector.Tests.Part2
     /// </summary>
     public class ControllerTests
     {
+        public ControllerTests()
+        {
+            TestHost.Ready();
+        }
+
         private static T Controller<T>(T controller, NameValueCollection form = null) where T : Controller
         {
             controller.ControllerContext = new ControllerContext(new Http(form ?? new NameValueCollection()), new RouteData(), controller);

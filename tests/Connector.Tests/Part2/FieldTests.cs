@@ -18,6 +18,11 @@ namespace Connector.Tests.Part2
     /// </summary>
     public class FieldTests
     {
+        public FieldTests()
+        {
+            TestHost.Ready();
+        }
+
         private const string Picked = "{\"id\":\"4001\",\"source\":\"http://localhost/beach.jpg\",\"thumbnail\":\"http://localhost/beach-small.jpg\","
             + "\"alternative\":\"A beach\",\"file_type\":\"Image\",\"height\":\"768\",\"width\":\"1024\",\"selected_asset_id\":\"4001\"}";
 
