@@ -182,7 +182,6 @@ namespace Sitecore
                 TemplateID = ID.Parse(element.GetAttribute("template"))
             };
             database.Add(data);
-            data.VersionsOf(Language.Parse("en"));
             foreach (var field in element.SelectNodes("field").OfType<XmlElement>())
             {
                 var language = Language.Parse(field.HasAttribute("lang") ? field.GetAttribute("lang") : "en");
@@ -200,10 +199,9 @@ namespace Sitecore
             }
 
             // An item with no field values still has its first version in English.
-            var english = data.VersionsOf(Language.Parse("en"));
             if (data.Versions.Values.All(v => v.Count == 0))
             {
-                english.Add(new Dictionary<ID, string>());
+                data.VersionsOf(Language.Parse("en")).Add(new Dictionary<ID, string>());
             }
         }
     }
