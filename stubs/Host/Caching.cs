@@ -10,25 +10,14 @@ namespace Sitecore.Caching
 {
     public interface ICache
     {
-        string Name { get; }
-
         object GetValue(string key);
 
         void Add(string key, object value, DateTime absoluteExpiration);
-
-        void Remove(string key);
     }
 
     internal class MemoryCache : ICache
     {
         private readonly Dictionary<string, Tuple<object, DateTime>> _entries = new Dictionary<string, Tuple<object, DateTime>>();
-
-        public MemoryCache(string name)
-        {
-            Name = name;
-        }
-
-        public string Name { get; }
 
         public object GetValue(string key)
         {
@@ -51,14 +40,6 @@ namespace Sitecore.Caching
                 _entries[key] = Tuple.Create(value, absoluteExpiration.Kind == DateTimeKind.Local ? absoluteExpiration.ToUniversalTime() : absoluteExpiration);
             }
         }
-
-        public void Remove(string key)
-        {
-            lock (_entries)
-            {
-                _entries.Remove(key);
-            }
-        }
     }
 
     public class DefaultCacheManager : BaseCacheManager
@@ -71,7 +52,7 @@ namespace Sitecore.Caching
             {
                 if (!_caches.TryGetValue(name, out var cache) && create)
                 {
-                    cache = new MemoryCache(name);
+                    cache = new MemoryCache();
                     _caches[name] = cache;
                 }
 

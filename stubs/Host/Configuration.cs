@@ -184,9 +184,6 @@ namespace Sitecore.Configuration
         public static double GetDoubleSetting(string name, double defaultValue) =>
             double.TryParse(GetSetting(name, null), NumberStyles.Float, CultureInfo.InvariantCulture, out var value) ? value : defaultValue;
 
-        public static bool GetBoolSetting(string name, bool defaultValue) =>
-            bool.TryParse(GetSetting(name, null), out var value) ? value : defaultValue;
-
         public static string GetConnectionString(string name) =>
             ConfigReader.ConnectionStrings.TryGetValue(name, out var value) ? value : null;
     }

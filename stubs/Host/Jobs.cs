@@ -15,12 +15,9 @@ namespace Sitecore.Jobs
     {
         public DefaultJobOptions(string jobName, string category, string siteName, object obj, string methodName)
         {
-            JobName = jobName;
             Object = obj;
             MethodName = methodName;
         }
-
-        public string JobName { get; }
 
         public object Object { get; }
 

@@ -18,8 +18,6 @@ namespace Sitecore.Data
 
         public Guid Guid { get; }
 
-        public bool IsNull => Guid == Guid.Empty;
-
         public static ID NewID => new ID(Guid.NewGuid());
 
         public static ID Parse(string id) => new ID(id);

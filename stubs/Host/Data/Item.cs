@@ -172,17 +172,16 @@ namespace Sitecore.Data.Items
         public string Path => FullPath;
     }
 
+    /// <summary>
+    /// Values are written at once, so an edit scope only marks the caller's intent.
+    /// </summary>
     public class ItemEditing
     {
-        public bool IsEditing { get; private set; }
-
-        public void BeginEdit() => IsEditing = true;
-
-        public bool EndEdit()
+        public void BeginEdit()
         {
-            IsEditing = false;
-            return true;
         }
+
+        public bool EndEdit() => true;
     }
 
     public class ItemVersions
