@@ -54,11 +54,11 @@ namespace Sitecore.Connector.CMP
             // A null receiver throws here, because this is an extension method.
             var keyValues = connectionString.Split(';');
 
-            // Segments without exactly one '=' are dropped, and keys and values are not trimmed.
-            // For example, "ClientId=a;Password=x=y;" keeps only ClientId, because the trailing
-            // empty segment and the value containing '=' are discarded. A repeated key makes
-            // ToDictionary throw.
-            return keyValues.Select(pair => pair.Split('='))
+            // Each segment splits at its first '=', so a value may itself contain '='. Segments
+            // without '=' are dropped, and keys and values are not trimmed. For example,
+            // "ClientId=a;Password=x=y;" keeps ClientId "a" and Password "x=y", and drops the
+            // trailing empty segment. A repeated key makes ToDictionary throw.
+            return keyValues.Select(pair => pair.Split(new[] { '=' }, 2))
                 .Where(kv => kv.Length == 2)
                 .ToDictionary(kv => kv[0], kv => kv[1]);
         }

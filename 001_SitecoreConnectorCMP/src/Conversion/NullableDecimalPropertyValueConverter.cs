@@ -1,3 +1,5 @@
+using System.Globalization;
+
 namespace Sitecore.Connector.CMP.Conversion
 {
     internal class NullableDecimalPropertyValueConverter : IPropertyValueConverter
@@ -6,8 +8,8 @@ namespace Sitecore.Connector.CMP.Conversion
         {
             return value.AssertTypeAndConvert<decimal?>(decimalValue =>
             {
-                // Formatting uses the current culture, so 1.5 may be written as "1,5".
-                return decimalValue.HasValue ? decimalValue.ToString() : "0";
+                // Formatting uses the invariant culture, so 1.5 is always written as "1.5".
+                return decimalValue.HasValue ? decimalValue.Value.ToString(CultureInfo.InvariantCulture) : "0";
             }, nameof(NullableDecimalPropertyValueConverter));
         }
     }

@@ -52,7 +52,7 @@ namespace Sitecore.Connector.CMP.Helpers
                     Sitecore.Diagnostics.Assert.IsNotNull(connectionUri, "Connection uri cannot be null. (see the CMP.ContentHub connection string).");
 
                     var baseUri = new Uri(connectionUri);
-                    var host = baseUri.Host;
+                    var host = baseUri.Authority;
                     var schema = baseUri.Scheme;
                     var baseUrl = schema + "://" + host;
 

@@ -60,6 +60,9 @@ namespace Connector.Tests.Part1
             Assert.Equal(item.ID, TestHost.Get<IDTableProvider>().GetID(settings.TableIDEntryCmpEntityIdentifierPrefix, "blog.welcome").ID);
             var cache = TestHost.Get<BaseCacheManager>().GetNamedInstance(settings.ItemIdToEntityIdentifierCacheInstanceName, 0, false);
             Assert.Equal(item.ID, cache.GetValue("blog.welcome"));
+
+            // A padded secret in the connection string keeps its '=' signs.
+            Assert.Equal("c2VjcmV0==", "ClientId=a;ClientSecret=c2VjcmV0==;UserName=u;Password=p".ToConnectionDictionary().GetOAuthCredentials().ClientSecret);
         }
 
         [Fact]
