@@ -1,9 +1,9 @@
 /*
  * Reads the external library's settings from the DAM.ContentHub connection string, a
  * semicolon-separated list of key=value pairs. ToConnectionDictionary parses that string. BaseUrl
- * derives the scheme and host from its URI entry and caches them. GetOAuthCredentials turns the
- * ClientId, ClientSecret, UserName and Password entries into a password-grant credential. Any
- * missing entry fails through an assertion.
+ * derives the scheme, host and any non-default port from its URI entry and caches them.
+ * GetOAuthCredentials turns the ClientId, ClientSecret, UserName and Password entries into a
+ * password-grant credential. Any missing entry fails through an assertion.
  */
 using Sitecore.Configuration;
 using Sitecore.Diagnostics;
@@ -38,10 +38,10 @@ namespace Sitecore.Connector.ContentHub.DAM.Helper
                     Assert.IsNotNull(connection,
                         "Connection uri cannot be null. (see the DAM.ContentHub connection string).");
 
-                    // Only scheme and host are kept, so any port, path or query in the URI is
-                    // dropped from the base address.
+                    // Only scheme, host and a non-default port are kept, so any path or query in
+                    // the URI is dropped from the base address.
                     var uri = new Uri(connection);
-                    var host = uri.Host;
+                    var host = uri.Authority;
                     var scheme = uri.Scheme;
 
                     var baseUrl = $"{scheme}://{host}";
@@ -58,12 +58,12 @@ namespace Sitecore.Connector.ContentHub.DAM.Helper
         public static Dictionary<string, string> ToConnectionDictionary(this string connectionString)
         {
             // Keys are not trimmed and are compared case-sensitively. A trailing semicolon yields
-            // an empty piece that is skipped. A pair whose value itself contains '=' splits into
-            // three parts and is also skipped. A repeated key makes ToDictionary throw.
+            // an empty piece that is skipped. A pair splits at its first '=', so its value may
+            // itself contain '='. A repeated key makes ToDictionary throw.
             var pairs = connectionString.Split(';');
 
             return pairs
-                .Select(pair => pair.Split('='))
+                .Select(pair => pair.Split(new[] { '=' }, 2))
                 .Where(kv => kv.Length == 2)
                 .ToDictionary(kv => kv[0], kv => kv[1]);
         }

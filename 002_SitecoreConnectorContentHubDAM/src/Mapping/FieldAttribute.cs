@@ -51,7 +51,7 @@ namespace Sitecore.Connector.ContentHub.DAM.Mapping
       var intersectKeys = dcResult.Keys.Intersect(mappings.Select(attribute => attribute.Key), StringComparer.OrdinalIgnoreCase);
 
       /* Mapping keys that are not present in the Content hub result. */
-      var remainingKeys = mappings.Select(attribute => attribute.Key).Except(intersectKeys);
+      var remainingKeys = mappings.Select(attribute => attribute.Key).Except(intersectKeys, StringComparer.OrdinalIgnoreCase);
 
       SetAttributeKeyValue(intersectKeys, dcResult, mappings, setAttribute, false);
 

@@ -7,6 +7,7 @@ using Newtonsoft.Json;
 using Sitecore;
 using Sitecore.Connector.ContentHub.DAM;
 using Sitecore.Connector.ContentHub.DAM.Controllers;
+using Sitecore.Connector.ContentHub.DAM.Helper;
 using Sitecore.Connector.ContentHub.DAM.Models;
 using Sitecore.Data;
 using Sitecore.Globalization;
@@ -112,6 +113,8 @@ namespace Connector.Tests.Part2
                 Assert.Equal("http://localhost/en-us/asset-search", details.SearchPage);
                 Assert.Equal("Sitecore", details.ExternalRedirectKey);
             }
+
+            Assert.Equal("c2VjcmV0==", "ClientId=a;ClientSecret=c2VjcmV0==;UserName=u;Password=p".ToConnectionDictionary().GetOAuthCredentials().ClientSecret);
 
             var anonymous = Assert.IsType<HttpStatusCodeResult>(TestHost.Get<MContentController>().GetAuthenticationDetails());
             Assert.Equal(401, anonymous.StatusCode);

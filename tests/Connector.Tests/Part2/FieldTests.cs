@@ -5,6 +5,8 @@ using Sitecore.Connector.ContentHub.DAM.Validators;
 using Sitecore.Data;
 using Sitecore.Data.Items;
 using Sitecore.Data.Validators;
+using Sitecore.Globalization;
+using Sitecore.Security.Accounts;
 using Sitecore.Shell.Applications.ContentEditor;
 using Sitecore.Shell.Framework.Commands;
 using Sitecore.Web.UI.Sheer;
@@ -63,6 +65,12 @@ namespace Connector.Tests.Part2
             Assert.Equal("http://localhost/beach.jpg", control.Value);
             Assert.Contains(Context.ClientPage.Commands, c => c.Name == "SetInnerHtml" && c["html"].StartsWith("Dimensions: 1024 x 768"));
             Assert.Contains("<iframe id=\"IMG1_image\" src=\"http://localhost/beach-small.jpg\"", control.Render());
+
+            // A picked key that differs from the mapping only in case is used as picked.
+            var picked = new MImageControl { ID = "IMG5" };
+            picked.HandleMessage(new Message("m_contentimage:open") { Arguments = { ["id"] = "IMG5" } });
+            Context.ClientPage.PostBack(Picked.Replace("}", ",\"filename\":\"picked.jpg\"}"));
+            Assert.Equal("picked.jpg", picked.XmlValue.GetAttribute("title"));
         }
 
         [Fact]
@@ -139,6 +147,14 @@ namespace Connector.Tests.Part2
             Assert.Equal("<video width='320' height='240' controls='controls'><source src='http://localhost/a.mp4'></video>",
                 Render("<image stylelabs-content-type=\"Video\" src=\"http://localhost/a.mp4\" />"));
             Assert.Equal("<a href='http://localhost/a.pdf'>Download</a>", Render("<image stylelabs-content-type=\"Other\" src=\"http://localhost/a.pdf\" />"));
+            TestHost.Master.GetItem("{10061F77-8487-498D-8043-E6E6B952DE32}", Language.Parse("da"))["Phrase"] = "Hent";
+            var visitor = User.FromName("sitecore\\visitor", true);
+            visitor.Profile.ClientLanguage = "da";
+            using (new UserSwitcher(visitor))
+            {
+                Assert.Equal("<a href='http://localhost/a.pdf'>Hent</a>", Render("<image stylelabs-content-type=\"Other\" src=\"http://localhost/a.pdf\" />"));
+            }
+
             Assert.StartsWith("<img src=\"/media/", Render("<image stylelabs-content-type=\"Image\" mediaid=\"{8C46F7FC-F131-45CB-B266-0D5A818D378B}\" />"));
         }
 

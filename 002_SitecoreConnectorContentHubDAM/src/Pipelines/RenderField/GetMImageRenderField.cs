@@ -40,11 +40,12 @@ namespace Sitecore.Connector.ContentHub.DAM.Pipelines.RenderField
       "version"
     };
 
-    private readonly User _currentUser;
+    // Read on each call, because one processor instance serves every request.
+    private readonly Func<User> _currentUser;
 
     public GetMImageRenderField()
     {
-      this._currentUser = User.Current;
+      this._currentUser = () => User.Current;
     }
         
     /// <summary>
@@ -52,7 +53,7 @@ namespace Sitecore.Connector.ContentHub.DAM.Pipelines.RenderField
     /// </summary>
     internal GetMImageRenderField(User currentUser)
     {
-      this._currentUser = currentUser;
+      this._currentUser = () => currentUser;
     }
 
     /// <summary>
@@ -64,7 +65,8 @@ namespace Sitecore.Connector.ContentHub.DAM.Pipelines.RenderField
       Dictionary<string, string> dictionary = new Dictionary<string, string>();
       Database database1 = Context.Database;
       Language language;
-      if (this._currentUser == null)
+      User currentUser = this._currentUser();
+      if (currentUser == null)
       {
         Language language1 = Sitecore.Data.Managers.LanguageManager.GetLanguage("en");
         dictionary.Add("DOWNLOAD_TEXT", database1.GetItem("{10061F77-8487-498D-8043-E6E6B952DE32}", language1).Fields["Phrase"].Value);
@@ -72,7 +74,7 @@ namespace Sitecore.Connector.ContentHub.DAM.Pipelines.RenderField
       }
       else
       {
-        language = Sitecore.Data.Managers.LanguageManager.GetLanguage(string.IsNullOrWhiteSpace(this._currentUser.Profile.ClientLanguage) ? "en" : this._currentUser.Profile.ClientLanguage);
+        language = Sitecore.Data.Managers.LanguageManager.GetLanguage(string.IsNullOrWhiteSpace(currentUser.Profile.ClientLanguage) ? "en" : currentUser.Profile.ClientLanguage);
         dictionary.Add("DOWNLOAD_TEXT", database1.GetItem("{10061F77-8487-498D-8043-E6E6B952DE32}", language).Fields["Phrase"].Value);
         return dictionary;
       }
