@@ -41,8 +41,8 @@ namespace Sitecore.Connector.CMP
         public static Dictionary<string, string> ToConnectionDictionary(string connectionString)
         {
             var pairs = connectionString.Split(';');
-            var paridsSplited = pairs.Select(pair => pair.Split(new[] { '=' }, 2)).Where(kv => kv.Length == 2).ToArray();
-            return paridsSplited.ToDictionary(kv => kv[0], kv => kv[1]);
+            var splitPairs = pairs.Select(pair => pair.Split(new[] { '=' }, 2)).Where(kv => kv.Length == 2).ToArray();
+            return splitPairs.ToDictionary(kv => kv[0], kv => kv[1]);
         }
     }
 }

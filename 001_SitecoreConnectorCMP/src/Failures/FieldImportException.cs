@@ -19,8 +19,8 @@ namespace Sitecore.Connector.CMP.Failures
         {
         }
 
-        public FieldImportException(string message, Exception innnerException)
-            : base(message, innnerException)
+        public FieldImportException(string message, Exception innerException)
+            : base(message, innerException)
         {
         }
 

@@ -184,7 +184,7 @@ namespace Sitecore.Connector.CMP.Helpers
             // the Identifier of the ContentTypeToContent parent instead.
             if (string.Equals(entityType, "M.Content", StringComparison.OrdinalIgnoreCase))
             {
-                var parentId = entity.GetRelation<IChildToOneParentRelation>("ContentTypeToContent")?.Parent;
+                var parentId = entity.GetRelation<IChildToOneParentRelation>(RelationTypes.ContentTypeToContent)?.Parent;
                 Assert.IsNotNull(parentId, "Failed to get a parent ID of the ContentTypeToContent relation (it is needed to detect the content type).");
 
                 // Only the default load configuration is needed here, because only the parent's

@@ -213,10 +213,10 @@ namespace Sitecore.Connector.CMP.Helpers
                 // A match needs ordinal, case-sensitive equality on the indexed field, and the
                 // bucket ID must be in the item's path. Only descendants of this bucket count, and
                 // the first hit wins when several share the value.
-                var condition = context.GetQueryable<SearchResultItem>().FirstOrDefault(searchResultItem =>
+                var searchResult = context.GetQueryable<SearchResultItem>().FirstOrDefault(searchResultItem =>
                     searchResultItem[fieldName].Equals(string.Format("{0}", fieldValue), StringComparison.Ordinal)
                     && searchResultItem.Paths.Contains(itemBucket.ID));
-                if (condition == null)
+                if (searchResult == null)
                 {
                     // On a miss the out value is ID.Null, so callers check the return value, not
                     // the ID.
@@ -224,7 +224,7 @@ namespace Sitecore.Connector.CMP.Helpers
                     return false;
                 }
 
-                itemId = condition.ItemId;
+                itemId = searchResult.ItemId;
                 return true;
             }
         }

@@ -50,9 +50,9 @@ namespace Sitecore.Connector.CMP.Installation
             // <base>\temp\CMP Connector. A missing folder gives an empty array, so nothing is
             // imported.
             string tempFolderPath = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "temp");
-            string Path = System.IO.Path.Combine(tempFolderPath, this.FolderName);
-            Log.Info("Path where languages located. (path: " + Path, this);
-            return Directory.Exists(Path) ? Directory.GetFiles(Path) : System.Array.Empty<string>();
+            string folderPath = System.IO.Path.Combine(tempFolderPath, this.FolderName);
+            Log.Info("Path where languages located. (path: " + folderPath, this);
+            return Directory.Exists(folderPath) ? Directory.GetFiles(folderPath) : System.Array.Empty<string>();
         }
 
         protected void ImportTranslation()

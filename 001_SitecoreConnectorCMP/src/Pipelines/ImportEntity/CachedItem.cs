@@ -52,10 +52,9 @@ namespace Sitecore.Connector.CMP.Pipelines.ImportEntity
             // Save new entry
             if (args.Item != null)
             {
-                ID id;
                 // Fills a missing or placeholder entry with this item's id; an entry that already
                 // holds a real id is left unchanged.
-                TryGetSetCache(args.EntityIdentifier, out id, args.Item.ID);
+                TryGetSetCache(args.EntityIdentifier, out _, args.Item.ID);
                 return;
             }
             if (TryGetSetCache(args.EntityIdentifier, out var itemId, ID.Null))
@@ -89,7 +88,7 @@ namespace Sitecore.Connector.CMP.Pipelines.ImportEntity
         /// later, so a placeholder whose run never stores an id stops blocking others after that.
         /// </summary>
         internal virtual DateTime GetAbsoluteExpiration() =>
-            DateTime.UtcNow.Add(TimeSpan.FromSeconds((double)_settings.CacheEntryExpirationTimeInSeconds));
+            DateTime.UtcNow.Add(TimeSpan.FromSeconds(_settings.CacheEntryExpirationTimeInSeconds));
 
         /// <summary>
         /// Returns false only when the key was absent, storing newID and handing it back. Otherwise

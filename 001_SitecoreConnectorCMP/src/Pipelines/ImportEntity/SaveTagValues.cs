@@ -136,8 +136,8 @@ namespace Sitecore.Connector.CMP.Pipelines.ImportEntity
             string sitecoreTagNameOption,
             string sitecoreNonLeafNodeOption)
         {
-            ID sitefoareTypeOfTagNaming = null;
-            ID sitefoareTypeOfNonLeafNodeUse = null;
+            ID sitecoreTypeOfTagNaming = null;
+            ID sitecoreTypeOfNonLeafNodeUse = null;
             bool isUseFullPathName;
             bool isUseNonLeafNode;
 
@@ -145,20 +145,20 @@ namespace Sitecore.Connector.CMP.Pipelines.ImportEntity
             // constant below, so the method logs an error and returns null.
             if (Guid.TryParse(sitecoreTagNameOption, out _))
             {
-                sitefoareTypeOfTagNaming = new ID(sitecoreTagNameOption);
+                sitecoreTypeOfTagNaming = new ID(sitecoreTagNameOption);
             }
             if (Guid.TryParse(sitecoreNonLeafNodeOption, out _))
             {
-                sitefoareTypeOfNonLeafNodeUse = new ID(sitecoreNonLeafNodeOption);
+                sitecoreTypeOfNonLeafNodeUse = new ID(sitecoreNonLeafNodeOption);
             }
 
             // The non-leaf option is checked first, so when both options are invalid only one
             // error is logged.
-            if (sitefoareTypeOfNonLeafNodeUse == Constants.EnableNonLeafNodeId)
+            if (sitecoreTypeOfNonLeafNodeUse == Constants.EnableNonLeafNodeId)
             {
                 isUseNonLeafNode = true;
             }
-            else if (sitefoareTypeOfNonLeafNodeUse == Constants.DisableNonLeafNodeId)
+            else if (sitecoreTypeOfNonLeafNodeUse == Constants.DisableNonLeafNodeId)
             {
                 isUseNonLeafNode = false;
             }
@@ -169,11 +169,11 @@ namespace Sitecore.Connector.CMP.Pipelines.ImportEntity
             }
 
 
-            if (sitefoareTypeOfTagNaming == Constants.FullPathNameId)
+            if (sitecoreTypeOfTagNaming == Constants.FullPathNameId)
             {
                 isUseFullPathName = true;
             }
-            else if (sitefoareTypeOfTagNaming == Constants.NodeNameId)
+            else if (sitecoreTypeOfTagNaming == Constants.NodeNameId)
             {
                 isUseFullPathName = false;
             }

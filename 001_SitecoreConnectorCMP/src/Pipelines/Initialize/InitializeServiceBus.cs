@@ -149,8 +149,6 @@ namespace Sitecore.Connector.CMP.Pipelines.Initialize
             // Aggregation is keyed by the exception type's short Name, not its full name.
             if (Constants.AggregatedExceptions.ContainsKey(exceptionReceivedEventArgs.Exception.GetType().Name))
             {
-                _ = LastExceptionRaised;
-
                 // With a 60-second interval and the last log at 10:00:00, an exception at 10:00:30
                 // only increments the counter. One at 10:01:05 logs the count and restarts the
                 // window.

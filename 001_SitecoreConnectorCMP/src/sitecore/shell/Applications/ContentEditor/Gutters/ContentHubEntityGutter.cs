@@ -23,13 +23,11 @@ namespace Sitecore.Connector.CMP.sitecore.shell.Applications.ContentEditor.Gutte
             // treated as synchronized.
             if (!string.IsNullOrWhiteSpace(item[Constants.EntityIdentifierFieldId]))
             {
-                var descriptorComply = new GutterIconDescriptor
+                return new GutterIconDescriptor
                 {
                     Icon = Constants.GutterIconPath,
                     Tooltip = Translate.Text("This item is synchronized from a Content Hub Entity")
                 };
-
-                return descriptorComply;
             }
 
             return null;
