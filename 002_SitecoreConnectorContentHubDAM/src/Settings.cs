@@ -43,7 +43,7 @@ namespace Sitecore.Connector.ContentHub.DAM
     {
       get
       {
-        return _settings.GetConnectionString("DAM.SearchPage");
+        return _settings.GetConnectionString(Constants.SearchPage);
       }
     }
 
@@ -54,7 +54,7 @@ namespace Sitecore.Connector.ContentHub.DAM
     {
       get
       {
-        return _settings.GetConnectionString("DAM.ExternalRedirectKey");
+        return _settings.GetConnectionString(Constants.ExternalRedirectKey);
       }
     }
 

@@ -28,12 +28,12 @@ namespace Sitecore.Connector.ContentHub.DAM.Helper
             {
                 if (_baseUrl == null)
                 {
-                    var connectionDictionary = Sitecore.Configuration.Settings.GetConnectionString("DAM.ContentHub")?.ToConnectionDictionary();
+                    var connectionDictionary = Sitecore.Configuration.Settings.GetConnectionString(Constants.ContentHubConnectionStringName)?.ToConnectionDictionary();
 
                     Assert.IsNotNull(connectionDictionary,
                         "Dictionary from content hub connection string cannot be null. (see the DAM.ContentHub connection string).");
 
-                    Assert.IsTrue(connectionDictionary.TryGetValue("URI", out var connection),
+                    Assert.IsTrue(connectionDictionary.TryGetValue(Constants.Uri, out var connection),
                         "Cannot get URI from the DAM.ContentHub connection string.");
                     Assert.IsNotNull(connection,
                         "Connection uri cannot be null. (see the DAM.ContentHub connection string).");
@@ -78,16 +78,16 @@ namespace Sitecore.Connector.ContentHub.DAM.Helper
             Assert.IsNotNull(connectionStringDictionary,
                 "Dictionary from content hub connection string cannot be null. (see the DAM.ContentHub connection string).");
 
-            Assert.IsTrue(connectionStringDictionary.TryGetValue("ClientId", out var clientId),
+            Assert.IsTrue(connectionStringDictionary.TryGetValue(Constants.ClientId, out var clientId),
                 "Cannot get ClientId from the DAM.ContentHub connection string.");
 
-            Assert.IsTrue(connectionStringDictionary.TryGetValue("ClientSecret", out var clientSecret),
+            Assert.IsTrue(connectionStringDictionary.TryGetValue(Constants.ClientSecret, out var clientSecret),
                 "Cannot get ClientSecret from the DAM.ContentHub connection string.");
 
-            Assert.IsTrue(connectionStringDictionary.TryGetValue("UserName", out var userName),
+            Assert.IsTrue(connectionStringDictionary.TryGetValue(Constants.UserName, out var userName),
                 "Cannot get UserName from the DAM.ContentHub connection string.");
 
-            Assert.IsTrue(connectionStringDictionary.TryGetValue("Password", out var password),
+            Assert.IsTrue(connectionStringDictionary.TryGetValue(Constants.Password, out var password),
                 "Cannot get Password from the DAM.ContentHub connection string.");
 
             return new OAuthPasswordGrant

@@ -28,13 +28,13 @@ namespace Sitecore.Connector.ContentHub.DAM.Link
             {
                 // An empty result, or the text undefined, ends the pipeline without changing
                 // anything.
-                if (!string.IsNullOrWhiteSpace(args.Result) && args.Result != "undefined")
+                if (!string.IsNullOrWhiteSpace(args.Result) && args.Result != Constants.UndefinedValue)
                 {
-                    var item = Client.GetItemNotNull(args.Parameters["itemid"],
-                        Language.Parse(args.Parameters["language"]));
+                    var item = Client.GetItemNotNull(args.Parameters[Constants.ClientItemIdParameter],
+                        Language.Parse(args.Parameters[Constants.ClientLanguageParameter]));
                     item.Fields.ReadAll();
-                    Field field = item.Fields[args.Parameters["fieldid"]];
-                    string controlId = args.Parameters["controlid"];
+                    Field field = item.Fields[args.Parameters[Constants.ClientFieldIdParameter]];
+                    string controlId = args.Parameters[Constants.ClientControlIdParameter];
                     var fieldValue = new LinkField(field, field.Value);
 
                     // FieldAttribute.SetAttribute fills the link's attributes from the dialog
@@ -42,7 +42,7 @@ namespace Sitecore.Connector.ContentHub.DAM.Link
                     // present.
                     FieldAttribute.SetAttribute(fieldValue.SetAttribute, args.Result);
 
-                    fieldValue.SetAttribute("linktype", "external");
+                    fieldValue.SetAttribute(Constants.LinkType, Constants.External);
 
                     var renderFieldResult = RenderLink(args, fieldValue.Value);
 
@@ -50,8 +50,8 @@ namespace Sitecore.Connector.ContentHub.DAM.Link
 
                     // An empty render falls back to the default text, so the HTML value is never
                     // blank.
-                    SheerResponse.SetAttribute("scHtmlValue", "value", string.IsNullOrEmpty(value) ? GetDefaultText() : value);
-                    SheerResponse.SetAttribute("scPlainValue", "value", fieldValue.Value);
+                    SheerResponse.SetAttribute(Constants.SitecoreHtmlValue, "value", string.IsNullOrEmpty(value) ? GetDefaultText() : value);
+                    SheerResponse.SetAttribute(Constants.SitecorePlainValue, "value", fieldValue.Value);
                     // scSetHtmlValue then applies the two values just set to the control with this
                     // id.
                     SheerResponse.Eval("scSetHtmlValue('" + controlId + "')");
@@ -61,7 +61,7 @@ namespace Sitecore.Connector.ContentHub.DAM.Link
             else
             {
                 // Open Selection Modal Window From content hub plugin
-                SheerResponse.ShowModalDialog("/sitecore/shell/client/Applications/MApp", "1200px", "700px", string.Empty, true);
+                SheerResponse.ShowModalDialog(Constants.MAppModalDialogUrl, Constants.MAppModalDialogWidth, Constants.MAppModalDialogHeight, string.Empty, true);
                 args.WaitForPostBack();
             }
         }
@@ -70,7 +70,7 @@ namespace Sitecore.Connector.ContentHub.DAM.Link
         {
             Assert.ArgumentNotNull(args, nameof(args));
             string linkValue = value;
-            string id = args.Parameters["itemid"];
+            string id = args.Parameters[Constants.ClientItemIdParameter];
             string language = args.Parameters[nameof(language)];
             string version = args.Parameters[nameof(version)];
             string fieldid = args.Parameters[nameof(fieldid)];
@@ -91,12 +91,12 @@ namespace Sitecore.Connector.ContentHub.DAM.Link
                 // remaining keys reach the renderer, joined as an &-separated string and
                 // URL-decoded.
                 var nameValueCollection = new NameValueCollection(args.Parameters);
-                nameValueCollection.Remove("fieldValue");
+                nameValueCollection.Remove(Constants.ClientFieldValueParameter);
                 nameValueCollection.Remove("itemID");
                 nameValueCollection.Remove("fieldID");
                 nameValueCollection.Remove("field");
                 nameValueCollection.Remove("controlID");
-                nameValueCollection.Remove("language");
+                nameValueCollection.Remove(Constants.ClientLanguageParameter);
                 nameValueCollection.Remove(nameof(version));
                 nameValueCollection.Remove("webeditparams");
                 fieldRenderer.Parameters = HttpUtility.UrlDecode(StringUtil.NameValuesToString(nameValueCollection, "&"));

@@ -11,9 +11,9 @@ namespace Sitecore.Connector.ContentHub.DAM.Link
     {
         public override void Execute(CommandContext context)
         {
-            var options = new ModalDialogOptions("/api/sitecore/MConnector/Connect")
+            var options = new ModalDialogOptions(Constants.ConnectApiModalDialog)
             {
-                Header = "Marketing Content Hub"
+                Header = Constants.HeaderModalDialog
             };
             Context.ClientPage.ClientResponse.ShowModalDialog(options);
         }

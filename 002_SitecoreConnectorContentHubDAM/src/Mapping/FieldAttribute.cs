@@ -26,7 +26,7 @@ namespace Sitecore.Connector.ContentHub.DAM.Mapping
     public static void SetAttribute(Action<string, string> setAttribute, string result)
     {
       // Uses the master database when no database is given.
-      SetAttribute(setAttribute, result, Sitecore.Data.Database.GetDatabase("master"));
+      SetAttribute(setAttribute, result, Sitecore.Data.Database.GetDatabase(Constants.MasterDatabase));
     }
 
     public static void SetAttribute(Action<string, string> setAttribute, string result, Database database)
@@ -37,15 +37,15 @@ namespace Sitecore.Connector.ContentHub.DAM.Mapping
       var host = setAttribute.Target;
       // The delegate's Target must expose a public Root property, such as "image" or "link". A
       // delegate with no target, or a target without that property, throws here.
-      var mFieldName = host.GetType().GetProperty("Root").GetValue(host, null).ToString();
+      var mFieldName = host.GetType().GetProperty(Constants.Root).GetValue(host, null).ToString();
 
       var mappingItems = GetMappingItems(database, mFieldName);
 
       // A lookup lets one Content Hub attribute feed several Sitecore attributes, and its keys
       // match without regard to case.
       var mappings = mappingItems.ToLookup(
-        attribute => attribute["Content Hub Attribute"],
-        attribute => attribute["Sitecore Attribute"],
+        attribute => attribute[Constants.ContentHubAttribute],
+        attribute => attribute[Constants.SitecoreAttribute],
         StringComparer.OrdinalIgnoreCase);
 
       var intersectKeys = dcResult.Keys.Intersect(mappings.Select(attribute => attribute.Key), StringComparer.OrdinalIgnoreCase);
@@ -73,7 +73,7 @@ namespace Sitecore.Connector.ContentHub.DAM.Mapping
           if (isContentHubKeys)
           {
             /* Get Remaining keys from Content hub. */
-            keyValue = GetAdditionalPropertyValue(attribute, DAMHelper.GetEntity(long.Parse(result["selected_asset_id"])));
+            keyValue = GetAdditionalPropertyValue(attribute, DAMHelper.GetEntity(long.Parse(result[Constants.SelectedAssetId])));
           }
           else
           {
@@ -88,7 +88,7 @@ namespace Sitecore.Connector.ContentHub.DAM.Mapping
           }
           else if (String.IsNullOrWhiteSpace(keyValue))
           {
-            Log.Error(BaseHelper.GetLogMessageText(Sitecore.Configuration.Settings.GetSetting("DAM.LogMessageTitle"),"(DAM Mapping) '" + setValue + "' Attribute Value is empty for Content Hub Asset " + result["selected_asset_id"] + " "),setAttribute);
+            Log.Error(BaseHelper.GetLogMessageText(Sitecore.Configuration.Settings.GetSetting("DAM.LogMessageTitle"),"(DAM Mapping) '" + setValue + "' Attribute Value is empty for Content Hub Asset " + result[Constants.SelectedAssetId] + " "),setAttribute);
           }
           else
           {
@@ -116,7 +116,7 @@ namespace Sitecore.Connector.ContentHub.DAM.Mapping
         var propertyValue = entity.GetProperty(cumKey);
         if (propertyValue != null && !string.IsNullOrWhiteSpace(propertyValue.Name))
         {
-          if (propertyValue.DataType.Name != "JToken")
+          if (propertyValue.DataType.Name != Constants.JToken)
           {
             return propertyValue.IsMultiLanguage
               ? entity.GetPropertyValue(cumKey, System.Globalization.CultureInfo.CurrentUICulture)?.ToString() ?? string.Empty
@@ -181,7 +181,7 @@ namespace Sitecore.Connector.ContentHub.DAM.Mapping
       // Uses the kind-specific folder, or a fixed fallback item if that folder is missing, and
       // keeps only the children of the kind's template. The result is null when neither item
       // exists.
-      IEnumerable<Item> mFieldMappingItems = (database.GetItem(GetMappingFolderGuid(fieldName)) ?? database.GetItem("{280AD138-08D0-48E0-8804-75DD0C6E03DA}"))?.Children?.Where(attribute => attribute.TemplateID == new ID(GetAttributeTemplateGuid(fieldName)));
+      IEnumerable<Item> mFieldMappingItems = (database.GetItem(GetMappingFolderGuid(fieldName)) ?? database.GetItem(Constants.LegacyMappingFolderGuid))?.Children?.Where(attribute => attribute.TemplateID == new ID(GetAttributeTemplateGuid(fieldName)));
 
       if (mFieldMappingItems == null)
       {
@@ -192,12 +192,12 @@ namespace Sitecore.Connector.ContentHub.DAM.Mapping
       foreach (var field in mFieldMappingItems)
       {
         // Both checks can log for the same item, once per language version.
-        if (String.IsNullOrWhiteSpace(field["Sitecore Attribute"]))
+        if (String.IsNullOrWhiteSpace(field[Constants.SitecoreAttribute]))
         {
           Log.Error(BaseHelper.GetLogMessageText(Sitecore.Configuration.Settings.GetSetting("DAM.LogMessageTitle"),$@"(DAM Mapping) Empty Sitecore Attribute Mapping Field Value on Item: '{field.Paths.FullPath}' Language: '{field.Language}' Version '{field.Version}'. Please update the field value for this item language version."),field);
         }
 
-        if (String.IsNullOrWhiteSpace(field["Content Hub Attribute"]))
+        if (String.IsNullOrWhiteSpace(field[Constants.ContentHubAttribute]))
         {
           Log.Error(BaseHelper.GetLogMessageText(Sitecore.Configuration.Settings.GetSetting("DAM.LogMessageTitle"),$@"(DAM Mapping) Empty Content Hub Attribute Mapping Field Value on Item: '{field.Paths.FullPath}' Language: '{field.Language}' Version '{field.Version}'. Please update the field value for this item language version."),field);
         }
@@ -205,7 +205,7 @@ namespace Sitecore.Connector.ContentHub.DAM.Mapping
 
       // This deferred filter is re-evaluated each time it is enumerated. It drops items with
       // either mapping field blank.
-      mFieldMappingItems = mFieldMappingItems.Where(attribute => !string.IsNullOrWhiteSpace(attribute["Sitecore Attribute"]) && !string.IsNullOrWhiteSpace(attribute["Content Hub Attribute"]));
+      mFieldMappingItems = mFieldMappingItems.Where(attribute => !string.IsNullOrWhiteSpace(attribute[Constants.SitecoreAttribute]) && !string.IsNullOrWhiteSpace(attribute[Constants.ContentHubAttribute]));
 
       return mFieldMappingItems;
     }
@@ -214,21 +214,21 @@ namespace Sitecore.Connector.ContentHub.DAM.Mapping
     {
       // "link", matched without regard to case, selects the link folder and template. Any other
       // name, including "image", gets the other pair.
-      if (name.Equals("link", StringComparison.OrdinalIgnoreCase))
+      if (name.Equals(Constants.XmlLinkRoot, StringComparison.OrdinalIgnoreCase))
       {
-        return "{096A6AFA-7F4B-4670-B68B-B4CF40EE8E71}";
+        return Constants.LinkFieldMappingFolderGuid;
       }
 
-      return "{D7DA24B1-1B31-4609-980F-521704F963A8}";
+      return Constants.ImageFieldMappingFolderGuid;
     }
 
     private static string GetAttributeTemplateGuid(string name)
     {
-      if (name.Equals("link", StringComparison.OrdinalIgnoreCase))
+      if (name.Equals(Constants.XmlLinkRoot, StringComparison.OrdinalIgnoreCase))
       {
-        return "{387A5DE9-8A54-44E0-A220-2E8A0AFDEFD8}";
+        return Constants.LinkFieldAttributeTemplateGuid;
       }
-      return "{EF22254B-D77D-4EE9-9053-6931549D21F9}";
+      return Constants.ImageFieldAttributeTemplateGuid;
     }
   }
 }

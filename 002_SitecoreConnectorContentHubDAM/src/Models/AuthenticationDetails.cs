@@ -7,23 +7,23 @@ namespace Sitecore.Connector.ContentHub.DAM.Models
 {
   public class AuthenticationDetails
   {
-    [JsonProperty("m_instance")]
+    [JsonProperty(Constants.RequestFormContentHubInstance)]
     public string MInstance { get; set; }
 
-    [JsonProperty("client_id")]
+    [JsonProperty(Constants.RequestFormClientId)]
     public string ClientId { get; set; }
 
     /// <summary>
     /// The names bind crosswise: search_page sets ExternalRedirectKey, and external_redirect_key
     /// sets SearchPage.
     /// </summary>
-    [JsonProperty("search_page")]
+    [JsonProperty(Constants.RequestFormSearchPage)]
     public string ExternalRedirectKey { get; set; }
 
-    [JsonProperty("external_redirect_key")]
+    [JsonProperty(Constants.RequestFormExternalRedirectKey)]
     public string SearchPage { get; set; }
 
-    [JsonProperty("active")]
+    [JsonProperty(Constants.RequestFormActive)]
     public bool Active { get; set; }
   }
 }

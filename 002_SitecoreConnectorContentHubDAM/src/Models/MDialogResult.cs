@@ -10,25 +10,25 @@ namespace Sitecore.Connector.ContentHub.DAM.Models
 
   public class MDialogResult
   {
-    [JsonProperty("id")]
+    [JsonProperty(Constants.FileIdJsonProperty)]
     public string Id { get; set; }
 
-    [JsonProperty("source")]
+    [JsonProperty(Constants.FileSourceUrlJsonProperty)]
     public Uri Source { get; set; }
 
-    [JsonProperty("thumbnail")]
+    [JsonProperty(Constants.FileThumbnailJsonProperty)]
     public Uri Thumbnail { get; set; }
 
-    [JsonProperty("alternative")]
+    [JsonProperty(Constants.FileAlternativeJsonProperty)]
     public string Alternative { get; set; }
 
-    [JsonProperty("file_type")]
+    [JsonProperty(Constants.FileTypeJsonProperty)]
     public MFileType MFileType { get; set; }
 
-    [JsonProperty("height")]
+    [JsonProperty(Constants.FileHeightJsonProperty)]
     public string Height { get; set; }
 
-    [JsonProperty("width")]
+    [JsonProperty(Constants.FileWidthJsonProperty)]
     public string Width { get; set; }
   }
 }

@@ -53,15 +53,15 @@ namespace Sitecore.Connector.ContentHub.DAM.Validators
         return ValidatorResult.Valid;
       }
 
-      var xmlValue = new XmlValue(controlValidationValue, "image");
+      var xmlValue = new XmlValue(controlValidationValue, Constants.XmlImageRoot);
       // Both conditions must hold, so a value that has a mediaid and also a stylelabs-content-type
       // still goes on to the alt check.
-      if (string.IsNullOrWhiteSpace(xmlValue.GetAttribute("stylelabs-content-type")) && !string.IsNullOrWhiteSpace(xmlValue.GetAttribute("mediaid")))
+      if (string.IsNullOrWhiteSpace(xmlValue.GetAttribute(Constants.StylelabsContentTypeAttribute)) && !string.IsNullOrWhiteSpace(xmlValue.GetAttribute(Constants.MediaIdAttribute)))
       {
         return ValidatorResult.Valid;
       }
 
-      string alt = xmlValue.GetAttribute("alt");
+      string alt = xmlValue.GetAttribute(Constants.AltAttribute);
       if (!string.IsNullOrEmpty(alt))
       {
         return ValidatorResult.Valid;

@@ -25,13 +25,13 @@ namespace Sitecore.Connector.CMP.Helpers
     /* Create a MClient for Content Hub automation functions. */
     private static IWebMClient CreateMClient()
     {
-      var config = Sitecore.Configuration.Settings.GetConnectionString("DAM.ContentHub");
+      var config = Sitecore.Configuration.Settings.GetConnectionString(Constants.ContentHubConnectionStringName);
 
       var connectionDictionary = config?.ToConnectionDictionary();
 
       Sitecore.Diagnostics.Assert.IsNotNull(connectionDictionary, "Dictionary from content hub connection string cannot be null. (see the DAM.ContentHub connection string).");
 
-      Sitecore.Diagnostics.Assert.IsTrue(connectionDictionary.TryGetValue("URI", out var baseUrl), "Cannot get URI from the DAM.ContentHub connection string.");
+      Sitecore.Diagnostics.Assert.IsTrue(connectionDictionary.TryGetValue(Constants.Uri, out var baseUrl), "Cannot get URI from the DAM.ContentHub connection string.");
 
       Sitecore.Diagnostics.Assert.IsNotNull(baseUrl, "Content Hub URI cannot be null. (see the DAM.ContentHub connection string).");
 
