@@ -52,7 +52,7 @@ namespace Sitecore.Connector.ContentHub.DAM.Link
                 // A source that begins with query: (in any case) is replaced by the path of the
                 // first item the query finds. Any other value, including null, passes through
                 // unchanged.
-                if (value != null && value.StartsWith("query:", StringComparison.OrdinalIgnoreCase))
+                if (value != null && value.StartsWith(Constants.QuerySource, StringComparison.OrdinalIgnoreCase))
                 {
                     base.Source = this.ResolveQuerySource(value);
                 }
@@ -67,33 +67,32 @@ namespace Sitecore.Connector.ContentHub.DAM.Link
         {
             // For an external image, Value can be empty while the XML still holds a content id and
             // src. Value is refilled from src before the base handler processes the clear.
-            if (message.Name == "contentimage:clear" && string.IsNullOrEmpty(this.Value) && (!string.IsNullOrEmpty(base.XmlValue.GetAttribute("stylelabs-content-id")) && !string.IsNullOrEmpty(base.XmlValue.GetAttribute("src"))))
+            if (message.Name == Constants.ClearContentImageMessageAttribute && string.IsNullOrEmpty(this.Value) && (!string.IsNullOrEmpty(base.XmlValue.GetAttribute(Constants.StylelabsContentIdAttribute)) && !string.IsNullOrEmpty(base.XmlValue.GetAttribute(Constants.SourceAttribute))))
             {
-                this.Value = base.XmlValue.GetAttribute("src");
+                this.Value = base.XmlValue.GetAttribute(Constants.SourceAttribute);
             }
 
             base.HandleMessage(message);
 
             // Runs after the base handler, and only when both a content id and src are present, so
             // that the custom preview and details pane are redrawn.
-            if (message.Name == "contentimage:refresh" && (!string.IsNullOrEmpty(base.XmlValue.GetAttribute("stylelabs-content-id")) && !string.IsNullOrEmpty(base.XmlValue.GetAttribute("src"))))
+            if (message.Name == Constants.RefreshContentImageMessageAttribute && (!string.IsNullOrEmpty(base.XmlValue.GetAttribute(Constants.StylelabsContentIdAttribute)) && !string.IsNullOrEmpty(base.XmlValue.GetAttribute(Constants.SourceAttribute))))
             {
                 this.MUpdate();
             }
             // The open message is handled only when it is addressed to this control's ID. It
             // starts BrowseMImage as a client pipeline.
-            if (message["id"] == this.ID && message.Name == "m_contentimage:open")
+            if (message["id"] == this.ID && message.Name == Constants.OpenContentImageMessageAttribute)
             {
-                Context.ClientPage.Start(this, "BrowseMImage");
+                Context.ClientPage.Start(this, Constants.BrowseContentHubImageMethodName);
             }
         }
 
         protected virtual string ResolveQuerySource(string value)
         {
-            ID id;
             // Without a valid ItemID the lookup pipeline is never run, and the raw query text is
             // returned as the source.
-            if (Sitecore.Data.ID.TryParse(this.ItemID, out id))
+            if (Sitecore.Data.ID.TryParse(this.ItemID, out var id))
             {
                 var args = new GetLookupSourceItemsArgs
                 {
@@ -101,7 +100,7 @@ namespace Sitecore.Connector.ContentHub.DAM.Link
                     Item = Context.ContentDatabase.GetItem(id)
                 };
 
-                CorePipeline.Run("getLookupSourceItems", args);
+                CorePipeline.Run(Constants.GetLookupSourceItemsPipelineName, args);
 
                 // Only the first resolved item's path is used. An empty result falls through and
                 // returns the original query text.
@@ -120,7 +119,7 @@ namespace Sitecore.Connector.ContentHub.DAM.Link
             {
                 // A cancelled dialog, or one that returns the text undefined, leaves the field
                 // untouched.
-                if (!string.IsNullOrWhiteSpace(args.Result) && args.Result != "undefined")
+                if (!string.IsNullOrWhiteSpace(args.Result) && args.Result != Constants.UndefinedValue)
                 {
                     // The old value is cleared first, so attributes of a previous image such as
                     // mediaid or size cannot carry over into the new one.
@@ -135,7 +134,7 @@ namespace Sitecore.Connector.ContentHub.DAM.Link
 
                     // Value is kept in step with the stored src once the preview has been
                     // refreshed.
-                    this.Value = base.XmlValue.GetAttribute("src");
+                    this.Value = base.XmlValue.GetAttribute(Constants.SourceAttribute);
                     return;
                 }
             }
@@ -143,7 +142,7 @@ namespace Sitecore.Connector.ContentHub.DAM.Link
             {
                 // First pass: opens the picker page as a modal dialog and suspends the pipeline
                 // until the dialog returns.
-                SheerResponse.ShowModalDialog("/sitecore/shell/client/Applications/MApp", "1100px", "669px", string.Empty, true);
+                SheerResponse.ShowModalDialog(Constants.MAppModalDialogUrl, Constants.MAppModalDialogWidth2, Constants.MAppModalDialogHeight2, string.Empty, true);
                 args.WaitForPostBack();
             }
         }
@@ -152,27 +151,27 @@ namespace Sitecore.Connector.ContentHub.DAM.Link
         {
             // Only images marked with stylelabs-content-type take this path. All others use the
             // base properties dialog.
-            string styleLabsContentTypeValue = base.XmlValue.GetAttribute("stylelabs-content-type");
+            string styleLabsContentTypeValue = base.XmlValue.GetAttribute(Constants.StylelabsContentTypeAttribute);
             if (!string.IsNullOrWhiteSpace(styleLabsContentTypeValue))
             {
                 if (!args.IsPostBack)
                 {
                     var url = FileUtil.MakePath("/sitecore/shell",
-                        ControlManager.GetControlUrl(new ControlName("Sitecore.Shell.Applications.Media.ImageProperties")));
+                        ControlManager.GetControlUrl(new ControlName(Constants.SitecoreImagePropertiesControlName)));
 
                     var urlString = new UrlString(url);
                     // The same fixed ID goes into the URL and into the mediaid attribute of a copy
                     // of the current XML. The field's own XmlValue is not changed here.
-                    urlString.Add("id", "{11111111-1111-1111-1111-111111111111}");
+                    urlString.Add("id", Constants.RandomGuid);
 
                     var urlHandle = new UrlHandle();
 
-                    var xmlValue = new XmlValue(XmlValue.ToString(), "image");
-                    xmlValue.SetAttribute("mediaid", "{11111111-1111-1111-1111-111111111111}");
+                    var xmlValue = new XmlValue(XmlValue.ToString(), Constants.XmlImageRoot);
+                    xmlValue.SetAttribute(Constants.MediaIdAttribute, Constants.RandomGuid);
 
                     // The XML reaches the dialog through a UrlHandle attached to the URL rather
                     // than through the query string itself.
-                    urlHandle["xmlvalue"] = xmlValue.ToString();
+                    urlHandle[Constants.XmlValueUrlHandle] = xmlValue.ToString();
                     urlHandle.Add(urlString);
                     SheerResponse.ShowModalDialog(urlString.ToString(), true);
 
@@ -184,18 +183,18 @@ namespace Sitecore.Connector.ContentHub.DAM.Link
                     {
                         // Only alt, height, width, vspace and hspace are copied back, so the fixed
                         // mediaid placed in the dialog's copy never reaches the stored value.
-                        var tempResult = new XmlValue(args.Result, "image");
-                        var alt = tempResult.GetAttribute("alt");
+                        var tempResult = new XmlValue(args.Result, Constants.XmlImageRoot);
+                        var alt = tempResult.GetAttribute(Constants.AltAttribute);
                         var height = tempResult.GetAttribute("height");
                         var width = tempResult.GetAttribute("width");
-                        var vSpace = tempResult.GetAttribute("vspace");
-                        var hSpace = tempResult.GetAttribute("hspace");
+                        var vSpace = tempResult.GetAttribute(Constants.VSpaceAttribute);
+                        var hSpace = tempResult.GetAttribute(Constants.HSpaceAttribute);
 
-                        base.XmlValue.SetAttribute("alt", alt);
+                        base.XmlValue.SetAttribute(Constants.AltAttribute, alt);
                         base.XmlValue.SetAttribute("height", height);
                         base.XmlValue.SetAttribute("width", width);
-                        base.XmlValue.SetAttribute("vspace", vSpace);
-                        base.XmlValue.SetAttribute("hspace", hSpace);
+                        base.XmlValue.SetAttribute(Constants.VSpaceAttribute, vSpace);
+                        base.XmlValue.SetAttribute(Constants.HSpaceAttribute, hSpace);
 
                         // Marks the field modified, then redraws the preview and details in the
                         // browser from the updated attributes.
@@ -229,7 +228,7 @@ namespace Sitecore.Connector.ContentHub.DAM.Link
             {
                 stringBuilder.Append($"Dimensions: {"Unknown </br>"}");
             }
-            string alt = base.XmlValue.GetAttribute("alt");
+            string alt = base.XmlValue.GetAttribute(Constants.AltAttribute);
             if (!string.IsNullOrWhiteSpace(alt))
             {
                 stringBuilder.Append($"Alternate Text: \"{HttpUtility.HtmlEncode(alt ?? "")}\" </br>");
@@ -248,7 +247,7 @@ namespace Sitecore.Connector.ContentHub.DAM.Link
         /// </summary>
         protected void MUpdate()
         {
-            var thumbnailSrc = base.XmlValue.GetAttribute("thumbnailsrc");
+            var thumbnailSrc = base.XmlValue.GetAttribute(Constants.ThumbnailSourceAttribute);
 
             SheerResponse.Eval("$('" + ID + "_image').src = \"" + HttpUtility.JavaScriptStringEncode(thumbnailSrc) + "\"");
             SheerResponse.SetInnerHtml(ID + "_details", GetDetails());
@@ -259,35 +258,35 @@ namespace Sitecore.Connector.ContentHub.DAM.Link
         {
             // Custom rendering applies only when a content type is set and there is no mediaid.
             // Anything else renders as a normal media image.
-            if (!string.IsNullOrWhiteSpace(base.XmlValue.GetAttribute("stylelabs-content-type")) && string.IsNullOrWhiteSpace(base.XmlValue.GetAttribute("mediaid")))
+            if (!string.IsNullOrWhiteSpace(base.XmlValue.GetAttribute(Constants.StylelabsContentTypeAttribute)) && string.IsNullOrWhiteSpace(base.XmlValue.GetAttribute(Constants.MediaIdAttribute)))
             {
-                var db = Database.GetDatabase("core");
+                var db = Database.GetDatabase(Constants.CoreDatabase);
                 var contextUser = User.Current;
-                var language = LanguageManager.GetLanguage(string.IsNullOrWhiteSpace(contextUser.Profile.ClientLanguage) ? "en" : contextUser.Profile.ClientLanguage);
+                var language = LanguageManager.GetLanguage(string.IsNullOrWhiteSpace(contextUser.Profile.ClientLanguage) ? Constants.EnglishLanguage : contextUser.Profile.ClientLanguage);
                 // The preview's alt text is the Phrase field of a fixed core-database item, read
                 // in the user's client language, or in en when none is set.
-                string alternateText = db.GetItem("{942F58B5-1AE5-41EC-91CA-37A6514906EC}", language)["Phrase"];
+                string alternateText = db.GetItem("{942F58B5-1AE5-41EC-91CA-37A6514906EC}", language)[Constants.PhraseTextField];
 
                 // Value is set to src before the input and its control attributes are written.
-                this.Value = base.XmlValue.GetAttribute("src");
+                this.Value = base.XmlValue.GetAttribute(Constants.SourceAttribute);
                 base.SetWidthAndHeightStyle();
 
                 output.Write("<input" + base.ControlAttributes + ">");
                 this.RenderChildren(output);
-                string str1 = " src=\"" + HttpUtility.HtmlAttributeEncode(base.XmlValue.GetAttribute("thumbnailsrc")) + "\"";
-                string str2 = base.XmlValue.GetAttribute("alt") == null ? string.Empty : " alt=\"" + HttpUtility.HtmlAttributeEncode(base.XmlValue.GetAttribute("alt")) + "\"";
+                string srcAttribute = " src=\"" + HttpUtility.HtmlAttributeEncode(base.XmlValue.GetAttribute(Constants.ThumbnailSourceAttribute)) + "\"";
+                string altAttribute = base.XmlValue.GetAttribute(Constants.AltAttribute) == null ? string.Empty : " alt=\"" + HttpUtility.HtmlAttributeEncode(base.XmlValue.GetAttribute(Constants.AltAttribute)) + "\"";
                 // The ID_image and ID_details ids are the same elements that MUpdate later
                 // targets.
-                string str3 = " id=\"" + this.ID + "_image\"";
+                string idAttribute = " id=\"" + this.ID + "_image\"";
                 output.Write("<div id=\"" + this.ID + "_pane\" class=\"scContentControlImagePane\">");
                 // Clicking the preview raises this control's Browse client event.
                 string clientEvent = Context.ClientPage.GetClientEvent(this.ID + ".Browse");
                 output.Write("<div class=\"scContentControlImageImage\" onclick=\"" + clientEvent + "\">");
-                output.Write("<iframe" + str3 + str1 + str2 + " frameborder=\"0\" marginwidth=\"0\" marginheight=\"0\" width=\"100%\" height=\"128\" allowtransparency=\"allowtransparency\"></iframe>");
+                output.Write("<iframe" + idAttribute + srcAttribute + altAttribute + " frameborder=\"0\" marginwidth=\"0\" marginheight=\"0\" width=\"100%\" height=\"128\" allowtransparency=\"allowtransparency\"></iframe>");
                 // The iframe's document is written from script so the thumbnail shows inside it.
                 // Values are HTML-attribute-encoded and then JavaScript-encoded, because they sit
                 // in an attribute inside a single-quoted script string.
-                output.Write($"<script> $('{this.ID}_image').contentWindow.document.open(); $('{this.ID}_image').contentWindow.document.write('<img src=\"{ HttpUtility.JavaScriptStringEncode(HttpUtility.HtmlAttributeEncode(base.XmlValue.GetAttribute("thumbnailsrc")))}\" alt=\"{HttpUtility.JavaScriptStringEncode(HttpUtility.HtmlAttributeEncode(alternateText))}\" />');  $('{this.ID}_image').contentWindow.document.close();</script>");
+                output.Write($"<script> $('{this.ID}_image').contentWindow.document.open(); $('{this.ID}_image').contentWindow.document.write('<img src=\"{ HttpUtility.JavaScriptStringEncode(HttpUtility.HtmlAttributeEncode(base.XmlValue.GetAttribute(Constants.ThumbnailSourceAttribute)))}\" alt=\"{HttpUtility.JavaScriptStringEncode(HttpUtility.HtmlAttributeEncode(alternateText))}\" />');  $('{this.ID}_image').contentWindow.document.close();</script>");
                 output.Write("</div>");
                 output.Write("<div id=\"" + this.ID + "_details\" class=\"scContentControlImageDetails\">");
 
@@ -306,7 +305,7 @@ namespace Sitecore.Connector.ContentHub.DAM.Link
         {
             // For an external image without mediaid the posted value is not read and true is
             // returned, so the stored XML is kept as it is.
-            if (!string.IsNullOrWhiteSpace(base.XmlValue.GetAttribute("stylelabs-content-type")) && string.IsNullOrWhiteSpace(base.XmlValue.GetAttribute("mediaid")))
+            if (!string.IsNullOrWhiteSpace(base.XmlValue.GetAttribute(Constants.StylelabsContentTypeAttribute)) && string.IsNullOrWhiteSpace(base.XmlValue.GetAttribute(Constants.MediaIdAttribute)))
                 return true;
             else
                 return base.LoadPostData(value);
@@ -328,7 +327,7 @@ namespace Sitecore.Connector.ContentHub.DAM.Link
 
             // Replaces the XML with an empty image element, dropping every attribute, and then
             // updates the control.
-            base.XmlValue = new XmlValue(string.Empty, "image");
+            base.XmlValue = new XmlValue(string.Empty, Constants.XmlImageRoot);
             this.Value = string.Empty;
 
             base.Update();

@@ -63,19 +63,19 @@ namespace Sitecore.Connector.ContentHub.DAM.Pipelines.RenderField
     public virtual Dictionary<string, string> GetLabels()
     {
       Dictionary<string, string> dictionary = new Dictionary<string, string>();
-      Database database1 = Context.Database;
+      Database database = Context.Database;
       Language language;
       User currentUser = this._currentUser();
       if (currentUser == null)
       {
-        Language language1 = Sitecore.Data.Managers.LanguageManager.GetLanguage("en");
-        dictionary.Add("DOWNLOAD_TEXT", database1.GetItem("{10061F77-8487-498D-8043-E6E6B952DE32}", language1).Fields["Phrase"].Value);
+        Language defaultLanguage = Sitecore.Data.Managers.LanguageManager.GetLanguage(Constants.EnglishLanguage);
+        dictionary.Add(Constants.DownloadTextLabel, database.GetItem("{10061F77-8487-498D-8043-E6E6B952DE32}", defaultLanguage).Fields[Constants.PhraseTextField].Value);
         return dictionary;
       }
       else
       {
-        language = Sitecore.Data.Managers.LanguageManager.GetLanguage(string.IsNullOrWhiteSpace(currentUser.Profile.ClientLanguage) ? "en" : currentUser.Profile.ClientLanguage);
-        dictionary.Add("DOWNLOAD_TEXT", database1.GetItem("{10061F77-8487-498D-8043-E6E6B952DE32}", language).Fields["Phrase"].Value);
+        language = Sitecore.Data.Managers.LanguageManager.GetLanguage(string.IsNullOrWhiteSpace(currentUser.Profile.ClientLanguage) ? Constants.EnglishLanguage : currentUser.Profile.ClientLanguage);
+        dictionary.Add(Constants.DownloadTextLabel, database.GetItem("{10061F77-8487-498D-8043-E6E6B952DE32}", language).Fields[Constants.PhraseTextField].Value);
         return dictionary;
       }
     }
@@ -88,8 +88,8 @@ namespace Sitecore.Connector.ContentHub.DAM.Pipelines.RenderField
       {
         // XElement.Parse throws if the field value is not well-formed XML.
         var xml = XElement.Parse(fieldValue);
-        XAttribute contentType = xml.Attribute("stylelabs-content-type");
-        XAttribute mediaId = xml.Attribute("mediaid");
+        XAttribute contentType = xml.Attribute(Constants.StylelabsContentTypeAttribute);
+        XAttribute mediaId = xml.Attribute(Constants.MediaIdAttribute);
         /* Process only Content Hub assets, not media library items. */
         if ((contentType == null) || (mediaId != null && !string.IsNullOrWhiteSpace(mediaId.Value)))
         {
@@ -118,7 +118,7 @@ namespace Sitecore.Connector.ContentHub.DAM.Pipelines.RenderField
 
           case "video":
             {
-              XAttribute src = xml.Attribute("src");
+              XAttribute src = xml.Attribute(Constants.SourceAttribute);
               if (src != null)
               {
                 // The src value is HTML-encoded before it goes inside the single-quoted attribute.
@@ -130,12 +130,12 @@ namespace Sitecore.Connector.ContentHub.DAM.Pipelines.RenderField
 
           default:
             {
-              XAttribute src = xml.Attribute("src");
+              XAttribute src = xml.Attribute(Constants.SourceAttribute);
               if (src != null)
               {
                 // GetLabels always adds DOWNLOAD_TEXT, so this lookup finds the phrase for the
                 // link text.
-                KeyValuePair<string, string> labelDownload = this.GetLabels().FirstOrDefault(x => x.Key == "DOWNLOAD_TEXT");
+                KeyValuePair<string, string> labelDownload = this.GetLabels().FirstOrDefault(x => x.Key == Constants.DownloadTextLabel);
                 args.Result.FirstPart = "<a href='" + WebUtility.HtmlEncode(src.Value) + "'>" + labelDownload.Value + "</a>";
               }
             }
