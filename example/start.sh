@@ -14,16 +14,16 @@ if [ ${#need[@]} -gt 0 ]; then
   DEBIAN_FRONTEND=noninteractive apt-get install -y "${need[@]}"
 fi
 
-for part in "$root"/001_*/*.csproj "$root"/002_*/*.csproj; do
+for part in "$root"/Sitecore.Connector.CMP/*.csproj "$root"/Sitecore.Connector.ContentHub.DAM/*.csproj; do
   dotnet build "$part" -c Release
 done
 mkdir -p "$here/bin" "$here/App_Config/Include" "$here/App_Data/items" "$here/Views/MContentHub" "$here/App_Data/ServiceBus/localhost/hub_in/replies"
-for output in "$root"/00*/bin/Release/net48; do
+for output in "$root"/Sitecore.Connector.*/bin/Release/net48; do
   cp "$output"/*.dll "$here/bin/"
 done
-cp "$root"/00*/App_Config/Include/*.config "$here/App_Config/Include/"
-cp "$root"/00*/App_Data/items/*.xml "$here/App_Data/items/"
-cp "$root"/002_*/Views/MContentHub/*.cshtml "$here/Views/MContentHub/"
+cp "$root"/Sitecore.Connector.*/App_Config/Include/*.config "$here/App_Config/Include/"
+cp "$root"/Sitecore.Connector.*/App_Data/items/*.xml "$here/App_Data/items/"
+cp "$root"/Sitecore.Connector.ContentHub.DAM/Views/MContentHub/*.cshtml "$here/Views/MContentHub/"
 
 conf="$(mktemp -d)/nginx.conf"
 cat > "$conf" <<NGINX
